@@ -120,9 +120,7 @@ namespace MPMMCleanUp
     		
     		private void Log()
     			{
-    			// Appending an empty string adds nothing, so calls with no text do not produce a
-    			// blank line.
-    			logger.Append("");
+    			logger.Append(Environment.NewLine);
     			}
     		private void Log(string info)
     			{
